@@ -140,7 +140,7 @@ namespace terminalCommunication
 
                 // Before a transfer, the terminal must have the matching file open. A different
                 // open file is closed first, because only one file is tracked as open per address.
-                if (fo.getOpenFileType() == FileType.NoFile)
+                if (fo.getOpenFileType() == FileType.FileClosed)
                 {
                     if(!fo.openFile(fileType, busAddress))
                         throw new Exception("can't open file");

@@ -412,9 +412,9 @@ namespace terminalCommunication.proxSafeFunctions
                 // The terminal is reset with 0xBB, 0xBB before the update and reset without these
                 // arguments after the last line. The update only goes on if getVersion then
                 // reports 0x34.
-                proxPort.DeBusFunction().reset(terminalBusAddress,0xBB,0xBB);
-                byte? version;
-                proxPort.DeBusFunction().getVersion(terminalBusAddress, out version);
+                proxPort.DeBusFunction().reset(terminalBusAddress, new byte[] { 0xBB, 0xBB });
+                byte? version = 0;
+                proxPort.DeBusFunction().getVersion(terminalBusAddress, ref version);
                 if(version != 0x34)
                 {
                     return false;
