@@ -338,7 +338,7 @@ namespace deBusCommunication
                 byte[] answer = deBus.transmitCommand((byte[])cmd.ToArray(typeof(byte)));
                 if (errorCode != null)
                     errorCode = answer[3];
-                byte[] result = new byte[answer.Length - 3];
+                byte[] result = new byte[answer.Length - 4];
                 Array.Copy(answer, 4, result, 0, answer.Length - 4);
                 return result;
             }
