@@ -19,6 +19,11 @@ namespace TCPIPadapter
 		private static object searched = false;
 		// MAC Adresses, IP Addresses and ProductNames of all Devices
 		private static ArrayList adapterInfos = new ArrayList();
+		/// <summary>
+		/// Where the discovery request is sent: the UDP broadcast unless the host points it
+		/// elsewhere.
+		/// </summary>
+		public static IPAddress DiscoveryAddress = IPAddress.Broadcast;
 			
 		public DigiConnect()
 		{}
@@ -47,7 +52,7 @@ namespace TCPIPadapter
 									  };
 			
 			// 255.255.255.255 ==> UDP Broadcast
-			IPEndPoint ep = new IPEndPoint(IPAddress.Broadcast, udp_dest_port);
+			IPEndPoint ep = new IPEndPoint(DiscoveryAddress, udp_dest_port);
 			UdpClient uc = null;
 
 			try
@@ -144,7 +149,7 @@ namespace TCPIPadapter
 									  };
 			
 			// 255.255.255.255 ==> UDP Broadcast
-			IPEndPoint ep = new IPEndPoint(IPAddress.Broadcast, udp_dest_port);
+			IPEndPoint ep = new IPEndPoint(DiscoveryAddress, udp_dest_port);
 			// Create a UDP Client which transmit the packet from own port 2363 to udp_dest_port (2362)
 			UdpClient uc = new UdpClient(2363, AddressFamily.InterNetwork);
 
@@ -246,7 +251,7 @@ namespace TCPIPadapter
 										  };
 			
 				// 255.255.255.255 ==> UDP Broadcast
-				IPEndPoint ep = new IPEndPoint(IPAddress.Broadcast, udp_dest_port);
+				IPEndPoint ep = new IPEndPoint(DiscoveryAddress, udp_dest_port);
 				// Create a UDP Client which transmit the packet from own port 2363 to udp_dest_port (2362)
 				uc = new UdpClient(2363, AddressFamily.InterNetwork);
 				uc.Send(packet, packet.Length, ep);
