@@ -235,6 +235,7 @@ namespace terminalCommunication.proxSafeFunctions
 				tcTemp.allMyKeyTags = Convert.ToBoolean(data[5]&0x20);
 				tcTemp.timeOut = Convert.ToInt16(data[6]);
 				tcTemp.keyIndex = Convert.ToBoolean(data[7]&0x01);
+				tcTemp.cardnumberSwap = Convert.ToBoolean(data[7]&0x80);
 				// Bits 1-2 of byte 7: 1 means winkhaus and 2 means ealController. 0 and 3 leave
 				// both false.
 				int helpvalue = data[7]&0x06;
