@@ -182,9 +182,9 @@ namespace terminalCommunication.proxSafeFunctions
                     }
                     else
                     {
-                        // The post-increments read resp[offset] and then resp[offset + 1], since
-                        // C# evaluates the operands left to right.
-                        user.uniqueID = (resp[offset++] & 0xFF) | ((resp[offset++] & 0xFF) << 8);
+                        // The pre-increments skip the 0x80 marker and read resp[offset + 1] and then
+                        // resp[offset + 2], since C# evaluates the operands left to right.
+                        user.uniqueID = (resp[++offset] & 0xFF) | ((resp[++offset] & 0xFF) << 8);
                     }
                     offset += count;
                 }
@@ -272,9 +272,9 @@ namespace terminalCommunication.proxSafeFunctions
                 command.Add((byte)(user.keyCap & 0x0F));
 
                 int userLevel = user.userLevel;
-                // Throws if secondIdentificationData is null. That exception is caught below, and
-                // the method returns false.
-                if (user.secondIdentificationData.Equals(""))
+                // A record without a second identification (null or empty) keeps only bit 0 of
+                // the user level.
+                if (String.IsNullOrEmpty(user.secondIdentificationData))
                 {
                     userLevel = userLevel & 0x01;
                 }
