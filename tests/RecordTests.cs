@@ -125,6 +125,7 @@ namespace tests
         [InlineData("en-pl", "\u0141\u00F3d\u017A")]
         [InlineData("en-ru", "\u0418\u0432\u0430\u043D")]
         [InlineData("zh-pt", "\u4E2D\u6587\uFF21")]
+        [InlineData("en-jp", "\uFF76\uFF77")]
         public void Names_RoundTripInTheTerminalsCharacterSet(string language, string name)
         {
             proxSafePort localized = StandIn.Port(language);
