@@ -21,6 +21,7 @@ namespace tests
         {
             bus = new TCPIPdeBus(Host, RawPort, 0);
             bus.AnswerWaitPeriod = 50;
+            bus.WaitForAnswerPeriods = 10;
             return bus.DeBusFunction();
         }
 
@@ -28,6 +29,7 @@ namespace tests
         {
             proxSafePort port = new proxSafePort(Host, proxSafePort.ConnType.TCPIP);
             port.AnswerWaitPeriod = 50;
+            port.WaitForAnswerPeriods = 10;
             port.Language = language;
             return port;
         }
