@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using deBusCommunication;
 using terminalCommunication;
 using Xunit;
@@ -26,6 +27,19 @@ namespace tests
 
             Assert.Equal(38400, bus.ComBaudRate);
             Assert.Equal(0x0102, bus.DeBusFunction().getVersion(StandIn.Terminal).DeviceType);
+        }
+
+        [Fact]
+        public void ComPortdeBus_SendsAgainWhileNoAnswerComes()
+        {
+            ComPortdeBus bus = new ComPortdeBus(StandIn.SerialLine) { AnswerWaitPeriod = 50, WaitForAnswerPeriods = 10, Retransmit = 2 };
+            Assert.Equal(0x00210001, bus.DeBusFunction().getVersion(StandIn.Terminal).SerialNumber);
+
+            Stopwatch watch = Stopwatch.StartNew();
+            Assert.Equal("can't sent, no answer", Assert.Throws<Exception>(() => bus.DeBusFunction().getVersion(StandIn.Nobody)).Message);
+
+            // three sends, each waiting its ten periods of 50 ms
+            Assert.True(watch.ElapsedMilliseconds >= 3 * 10 * 50, watch.ElapsedMilliseconds + " ms");
         }
 
         [Fact]

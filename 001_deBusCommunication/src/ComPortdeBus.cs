@@ -322,11 +322,12 @@ namespace deBusCommunication
                     {
                         if (crcLSB == crc[0] && crcMSB == crc[1])
                         {
+                            actuallyTransmit = 0;
                             MessageCounter++;
                             this.isErrorAnswer(restoredAnswerBuffer);
                             return (byte[])restoredAnswerBuffer.ToArray(typeof(byte));
                         }
-                        else if (actuallyTransmit <= retransmit)
+                        else if (actuallyTransmit < retransmit)
                         {
                             actuallyTransmit++;
                             return transmitCommand(command);
@@ -338,6 +339,12 @@ namespace deBusCommunication
                         }
                     }
                 }
+                if (actuallyTransmit < retransmit)
+                {
+                    actuallyTransmit++;
+                    return transmitCommand(command);
+                }
+                actuallyTransmit = 0;
                 throw new System.Exception("can't sent, no answer");
             }
         }

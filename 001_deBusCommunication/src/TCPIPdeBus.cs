@@ -196,8 +196,10 @@ namespace deBusCommunication
             {
                 if (client == null || client.Client == null || !(client.Connected))
                 {
+                    closePort();
                     client = new TcpClient();
-                    client.BeginConnect(hostName, tcpPort, new AsyncCallback(connectInitialized), null/*state*/);
+                    connected = false;
+                    IAsyncResult connecting = client.BeginConnect(hostName, tcpPort, new AsyncCallback(connectInitialized), null/*state*/);
                     int i = 60;
                     for (; i > 0; i--)
                     {
@@ -206,6 +208,8 @@ namespace deBusCommunication
                             break;
                     }
                     Console.Out.Write(i + "\r\n");
+                    if (connected)
+                        client.EndConnect(connecting);
                     netStream = client.GetStream();
                     if (encryption > 0)
                     {
@@ -215,7 +219,7 @@ namespace deBusCommunication
                             false,
                             new RemoteCertificateValidationCallback(ValidateServerCertificate),
                             null);
-                        sslStream.BeginAuthenticateAsClient(hostName/*targetHost*/, new X509CertificateCollection(), SslProtocols.Tls, false, new AsyncCallback(initialized), null/*state*/);
+                        sslStream.BeginAuthenticateAsClient(hostName/*targetHost*/, new X509CertificateCollection(), SslProtocols.Tls12, false, new AsyncCallback(initialized), null/*state*/);
                     }
                 }
             }
@@ -246,7 +250,7 @@ namespace deBusCommunication
                     netStream.Flush();
                     netStream.Close();
                 }
-                if (client != null && client.Client != null && client.Connected)
+                if (client != null)
                 {
                     client.Close();
                 }
@@ -301,7 +305,8 @@ namespace deBusCommunication
                 {
                     if (client == null || client.Client == null || !(client.Connected))
                     {
-                        openPort();
+                        if (!openPort())
+                            throw new Exception("connection error");
                     }
                     if (encryption > 0)
                     {
@@ -449,11 +454,12 @@ namespace deBusCommunication
                     {
                         if (crcLSB == crc[0] && crcMSB == crc[1])
                         {
+                            actuallyTransmit = 0;
                             MessageCounter++;
                             this.isErrorAnswer(restoredAnswerBuffer);
                             return (byte[])restoredAnswerBuffer.ToArray(typeof(byte));
                         }
-                        else if (actuallyTransmit <= retransmit)
+                        else if (actuallyTransmit < retransmit)
                         {
                             actuallyTransmit++;
                             return transmitCommand(command);
@@ -465,6 +471,12 @@ namespace deBusCommunication
                         }
                     }
                 }
+                if (actuallyTransmit < retransmit)
+                {
+                    actuallyTransmit++;
+                    return transmitCommand(command);
+                }
+                actuallyTransmit = 0;
                 throw new Exception("can't sent, no answer");
             }
         }

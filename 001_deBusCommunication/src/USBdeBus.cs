@@ -99,8 +99,7 @@ namespace deBusCommunication
         }
 
         /// <summary>
-        /// A failure to open the radio is not checked. Only the result of setting the baud rate
-        /// decides USB_Open.
+        /// USB_Open is true only when the radio opens and takes the baud rate.
         /// </summary>
         public bool openPort()
         {
@@ -109,7 +108,8 @@ namespace deBusCommunication
                 try
                 {
                     int result = usbConnection.R1kLibOpenRadioId(usbID);
-                    result = usbConnection.R1kLibSetRegisterId(usbID, 1, (uint)baudRate);
+                    if (result == 0)
+                        result = usbConnection.R1kLibSetRegisterId(usbID, 1, (uint)baudRate);
                     if (result == 0)
                         USB_Open = true;
                     else
@@ -155,7 +155,8 @@ namespace deBusCommunication
             {
                 try
                 {
-                    openPort();
+                    if (!openPort())
+                        throw new Exception("connection error");
                 }
                 catch (Exception ex)
                 {
@@ -190,7 +191,8 @@ namespace deBusCommunication
                 try
                 {
                     byte[] data = (byte[])cmd.ToArray(typeof(byte));
-                    usbConnection.R1kLibSendDataId(usbID, data, (uint)data.Length);
+                    if (usbConnection.R1kLibSendDataId(usbID, data, (uint)data.Length) != 0)
+                        throw new Exception("connection error");
                 }
                 catch (Exception ex)
                 {
@@ -212,9 +214,8 @@ namespace deBusCommunication
                         if (nrp > 0)
                         {
                             uint len = nrp;
-                            // Only len bytes are copied out, and the buffer holds 255, so a larger
-                            // pending count would overrun it.
-                            byte[] packet = new byte[255];
+                            // The buffer holds exactly the len pending bytes that are copied out.
+                            byte[] packet = new byte[len];
                             int result = usbConnection.R1kLibReceiveDataId(usbID, packet, len);
 
                             for (int j = 0; j < len; j++)
@@ -253,10 +254,11 @@ namespace deBusCommunication
                         if ((lqc == crc[0]) && (sqc == crc[1]))
                         {
                             // Only a reply whose checksum matches advances the counter.
+                            actuallyTransmit = 0;
                             MessageCounter++;
                             return (byte[])searchedAnswer.ToArray(typeof(byte));
                         }
-                        else if (actuallyTransmit <= retransmit)
+                        else if (actuallyTransmit < retransmit)
                         {
                             actuallyTransmit++;
                             return transmitCommand(command);
@@ -268,6 +270,12 @@ namespace deBusCommunication
                         }
                     }
                 }
+                if (actuallyTransmit < retransmit)
+                {
+                    actuallyTransmit++;
+                    return transmitCommand(command);
+                }
+                actuallyTransmit = 0;
                 throw new Exception("can't sent, no answer");
             }
         }

@@ -70,10 +70,9 @@ namespace deBusCommunication
             deviceType = type;
             softwareVersion = fw;
             hardwareVersion = hw;
-            // DeviceID packs the device type into the high 32 bits and the serial into the low 32.
-            // Because serialNumber is an int, a serial with the top bit set sign-extends and ORs
-            // ones over the type bits. Type 0x10 with serial 5 gives 0x0000001000000005.
-            deviceID = (long)deviceType << 32 | serialNumber;
+            // DeviceID packs the device type into the high 32 bits and the serial into the low 32,
+            // taken unsigned. Type 0x10 with serial 5 gives 0x0000001000000005.
+            deviceID = (long)deviceType << 32 | (uint)serialNumber;
         }
 
         public VersionReply(int serial, int type, String fw, String hw, String cpv, String lng)
@@ -82,7 +81,7 @@ namespace deBusCommunication
             deviceType = type;
             softwareVersion = fw;
             hardwareVersion = hw;
-            deviceID = (long)deviceType << 32 | serialNumber;
+            deviceID = (long)deviceType << 32 | (uint)serialNumber;
             coProcessorVersion = cpv;
             languageInformation = lng;
         }
@@ -93,7 +92,7 @@ namespace deBusCommunication
             deviceType = type;
             softwareVersion = fw;
             hardwareVersion = hw;
-            deviceID = (long)deviceType << 32 | serialNumber;
+            deviceID = (long)deviceType << 32 | (uint)serialNumber;
             coProcessorVersion = cpv;
             languageInformation = lng;
             bootloaderVersion = ibl;
