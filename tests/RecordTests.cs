@@ -58,6 +58,9 @@ namespace tests
             Assert.Equal(1, read.transponderStatus);
             Assert.Equal(1, read.keyTagLength);
             Assert.Equal("0aff0010", read.keyTagElectronicNumber);
+
+            // the terminal has no element 0
+            Assert.False(port.KeyRecords().writeKeyTagRecordList(new ArrayList { KeyTag(1, 3, "Van1"), KeyTag(0, 3, "Nowhere") }, StandIn.Terminal));
         }
 
         [Fact]
@@ -81,6 +84,8 @@ namespace tests
             first.keyTagGroupName = "Cars";
             Assert.True(port.KeyTagGroups().writeKeyTagGroup(first, StandIn.Terminal));
             Assert.Equal("Cars", port.KeyTagGroups().readKeyTagGroup(1, StandIn.Terminal).keyTagGroupName);
+
+            Assert.False(port.KeyTagGroups().writeKeyTagGroupList(new ArrayList { first, new KeyTagGroup { maxElementID = 2 } }, StandIn.Terminal));
         }
 
         [Fact]
@@ -100,6 +105,8 @@ namespace tests
             second.timeProfileBitPattern = "1010101011";
             Assert.True(port.TimeProfile().writeTimeProfileRecord(second, StandIn.Terminal));
             Assert.Equal("10101010" + new string('0', 664), port.TimeProfile().readTimeProfileRecord(2, StandIn.Terminal).timeProfileBitPattern);
+
+            Assert.False(port.TimeProfile().writeTimeProfileRecordList(new ArrayList { first, new TimeProfileRecord { maxElementID = 2 } }, StandIn.Terminal));
         }
 
         [Fact]
@@ -119,6 +126,8 @@ namespace tests
             second.durM = 5;
             Assert.True(port.TimeRestriction().writeTimeRestrictionRecord(second, StandIn.Terminal));
             Assert.Equal(5, port.TimeRestriction().readTimeRestrictionRecord(2, StandIn.Terminal).durM);
+
+            Assert.False(port.TimeRestriction().writeTimeRestrictionRecordList(new ArrayList { first, new TimeRestrictionRecord { maxElementID = 2 } }, StandIn.Terminal));
         }
 
         [Theory]

@@ -40,6 +40,10 @@ namespace tests
 
             read.keyCap = 4;
             Assert.Equal(4, WriteAndRead(read).keyCap);
+
+            read.firstIdenificationLength = 32;
+            read.firstIdentificationData = "4000000000";
+            Assert.Equal("4000000000", WriteAndRead(read).firstIdentificationData);
         }
 
         [Fact]
@@ -59,6 +63,10 @@ namespace tests
             Assert.Equal(32, read.secondIdenificationLength);
             Assert.Equal("4711", read.secondIdentificationData);
             Assert.Equal(0, read.uniqueID);
+
+            // data without a bit length cannot be converted
+            read.firstIdenificationLength = 0;
+            Assert.False(port.UserRecord().writeUserRecord(read, StandIn.Terminal));
         }
 
         [Fact]
@@ -71,6 +79,12 @@ namespace tests
             });
 
             Assert.Equal("f123456789abcdef", read.firstIdentificationData);
+            Assert.Equal(0x1234, read.uniqueID);
+
+            read.firstIdenificationLength = 40;
+            read.firstIdentificationData = "1234567890";
+            read = WriteAndRead(read);
+            Assert.Equal("1234567890", read.firstIdentificationData);
             Assert.Equal(0x1234, read.uniqueID);
         }
 
@@ -86,6 +100,9 @@ namespace tests
 
             Assert.Equal(new[] { "User1", "User2", "User3" }, read.Select(u => u.userTerminalDisplayName.TrimEnd()));
             Assert.Equal(new[] { "1001", "1002", "1003" }, read.Select(u => u.firstIdentificationData));
+
+            users.Insert(1, new UserRecord { maxElementID = 3 });
+            Assert.False(port.UserRecord().writeUserRecordList(users, StandIn.Terminal));
         }
 
         [Fact]

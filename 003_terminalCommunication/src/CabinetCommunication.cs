@@ -157,8 +157,8 @@ namespace terminalCommunication
 					long status = 0;
 
 					// The key tag presence mask is bytes 8 to 11 of the same reply, high byte
-					// first. If rec[8] is 0x80 or more, the int shift makes the long negative.
-					status = rec[8]<<24 | rec[9] <<16 | rec[10]<<8 | rec[11];
+					// first, taken unsigned.
+					status = (long)rec[8]<<24 | rec[9] <<16 | rec[10]<<8 | rec[11];
 					
 					return status;
 				}

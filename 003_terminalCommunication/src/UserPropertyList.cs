@@ -51,9 +51,9 @@ namespace terminalCommunication
 
 			
 			/// <summary>
-			/// Reads one block of a user's property list. objectCounter picks the block. Any
-			/// failure, including a short reply, returns null, and readUserPropertyRecordList uses
-			/// that null to stop reading.
+			/// Reads one block of a user's property list. objectCounter picks the block. A
+			/// transport failure is rethrown; any other failure, including a short reply, returns
+			/// null, and readUserPropertyRecordList uses that null to stop reading.
 			/// </summary>
 			public UserProperty readUserProperty(int elementUserID, byte objectCounter, string busAddress)
 			{			
@@ -150,8 +150,12 @@ namespace terminalCommunication
 													
 					return property;
 				}
-				catch
+				catch(Exception ex)
 				{					
+					if(ex.Message.CompareTo("can't sent, no answer") == 0 || ex.Message.CompareTo("connection error") == 0 || ex.Message.CompareTo("can't generate crc") == 0 )
+					{
+						throw ex;
+					}
 					return null;
 				}
 			}

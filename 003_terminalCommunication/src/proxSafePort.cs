@@ -126,16 +126,19 @@ namespace terminalCommunication
                 command.Insert(1, Convert.ToByte(0x11));
 
                 FileOperations fo = null;
-                // The check followed by Add is not atomic despite the synchronized table. Two
-                // first calls for one address can both try Add, and the second throws.
-                if(allTerminalBusAddressOP.ContainsKey(busAddress))
+                // The check and the Add are done under the table's lock, so two first calls for
+                // one address share one FileOperations.
+                lock (allTerminalBusAddressOP.SyncRoot)
                 {
-                    fo = (FileOperations)allTerminalBusAddressOP[busAddress];
-                }
-                else
-                {
-                    fo = new FileOperations(this);
-                    allTerminalBusAddressOP.Add(busAddress, fo);
+                    if(allTerminalBusAddressOP.ContainsKey(busAddress))
+                    {
+                        fo = (FileOperations)allTerminalBusAddressOP[busAddress];
+                    }
+                    else
+                    {
+                        fo = new FileOperations(this);
+                        allTerminalBusAddressOP.Add(busAddress, fo);
+                    }
                 }
 
                 // Before a transfer, the terminal must have the matching file open. A different
@@ -149,9 +152,8 @@ namespace terminalCommunication
                 {
                     //zavre sa aktualny a otvori sa novy
                     fo.closeFile(busAddress);
-                    // The return value is ignored here, unlike the no-file branch, so a failed
-                    // reopen surfaces only as a later transfer error.
-                    fo.openFile(fileType, busAddress);
+                    if (!fo.openFile(fileType, busAddress))
+                        throw new Exception("can't open file");
                 }
 
 

@@ -369,6 +369,9 @@ namespace TerminalStandIn
                 return LocationReport(id);
             if (c[1] == 0x05)
             {
+                // elements are numbered from 1: there is no element 0 to write
+                if (id == 0)
+                    return Error(0x33);
                 Records(type)[id] = c.Skip(3).ToArray();
                 return Ok();
             }

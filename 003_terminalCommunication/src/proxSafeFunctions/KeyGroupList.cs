@@ -60,12 +60,12 @@ namespace terminalCommunication.proxSafeFunctions
                             {
                                 group.keyTagGroupName = group.keyTagGroupName + mapper.seltavanJapToUnicode(new byte[]{(byte)data[10+i]});
                             }
-                            else if((data[10+i] & 224) == 192 && data.Length > i+1 && (data[10+i+1] & 192) == 128)
+                            else if((data[10+i] & 224) == 192 && i+1 < 15 && (data[10+i+1] & 192) == 128)
                             {
                                 group.keyTagGroupName = group.keyTagGroupName + mapper.seltavanJapToUnicode(new byte[]{(byte)data[10+i], (byte)data[10+i+1]});
                                 i+=1;
                             }
-                            else if((data[10+i] & 240) == 224 && data.Length > i+2 && (data[10+i+1] & 192) == 128 && (data[10+i+2] & 192) == 128)
+                            else if((data[10+i] & 240) == 224 && i+2 < 15 && (data[10+i+1] & 192) == 128 && (data[10+i+2] & 192) == 128)
                             {
                                 group.keyTagGroupName = group.keyTagGroupName + mapper.seltavanJapToUnicode(new byte[]{(byte)data[10+i], (byte)data[10+i+1], (byte)data[10+i+2]});
                                 i+=2;
@@ -226,12 +226,13 @@ namespace terminalCommunication.proxSafeFunctions
 		{
 			try
 			{
-				// The result of each writeKeyTagGroup is not checked, so a rejected group neither
-				// stops the loop nor changes the result. Only an exception gives false, such as a
-				// rethrown transport error or an element that is not a KeyTagGroup.
+				// The first rejected group stops the loop and gives false, and so does an
+				// exception, such as a rethrown transport error or an element that is not a
+				// KeyTagGroup.
 				for (int i = 0; i < list.Count; i++)
 				{
-					writeKeyTagGroup(((KeyTagGroup)list[i]), busAddress);
+					if (!writeKeyTagGroup(((KeyTagGroup)list[i]), busAddress))
+						return false;
 				}
 
 				return true;

@@ -65,12 +65,12 @@ namespace terminalCommunication.proxSafeFunctions
 								keyRecord.keyTagTerminalDisplayName += 
 									mapper.seltavanJapToUnicode(new byte[1] { reply[i + 10] });
         					
-							} else if ( (reply[i + 10] & 0xE0) == 0xC0 && reply.Length > i + 1 && (reply[i+10+1] & 0xC0) == 0x80) {
+							} else if ( (reply[i + 10] & 0xE0) == 0xC0 && i + 1 < 15 && (reply[i+10+1] & 0xC0) == 0x80) {
         					
 								keyRecord.keyTagTerminalDisplayName += 
 									mapper.seltavanJapToUnicode(new byte[2] { reply[i + 10], reply[i + 10 + 1 ]});
         						i++;
-							} else if ( (reply[i+10] & 0xF0) == 0xE0 && reply.Length > i + 2
+							} else if ( (reply[i+10] & 0xF0) == 0xE0 && i + 2 < 15
 								&& (reply[i+10+1] & 0xC0) == 0x80 && (reply[i+10+2] & 0xC0) == 0x80  ) {
         					
 								keyRecord.keyTagTerminalDisplayName += 
@@ -275,8 +275,7 @@ namespace terminalCommunication.proxSafeFunctions
 		}
 
 		/// <summary>
-		/// Stops at the first record that throws and returns false; per-record false results are
-		/// ignored, so true does not mean all writes took effect.
+		/// Stops at the first record that is not stored or throws and returns false.
 		/// </summary>
 		public bool writeKeyTagRecordList(ArrayList list,string busAddress)
 		{
@@ -284,7 +283,8 @@ namespace terminalCommunication.proxSafeFunctions
 			{
 				for(int i=0; i < list.Count; i++)
 				{
-					writeKeyTagRecord((KeyTagRecord) list[i], busAddress);
+					if (!writeKeyTagRecord((KeyTagRecord) list[i], busAddress))
+						return false;
 				}
 				return true;
 			}

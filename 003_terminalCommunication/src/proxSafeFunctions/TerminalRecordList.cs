@@ -54,12 +54,12 @@ namespace terminalCommunication.proxSafeFunctions
                                 {
                                     rec.terminalDisplayName = rec.terminalDisplayName + mapper.seltavanJapToUnicode(new byte[]{(byte)data[10+i]});
                                 }
-                                else if((data[10+i] & 224) == 192 && data.Length > i+1 && (data[10+i+1] & 192) == 128)
+                                else if((data[10+i] & 224) == 192 && i+1 < 20 && (data[10+i+1] & 192) == 128)
                                 {
                                     rec.terminalDisplayName = rec.terminalDisplayName + mapper.seltavanJapToUnicode(new byte[]{(byte)data[10+i], (byte)data[10+i+1]});
                                     i+=1;
                                 }
-                                else if((data[10+i] & 240) == 224 && data.Length > i+2 && (data[10+i+1] & 192) == 128 && (data[10+i+2] & 192) == 128)
+                                else if((data[10+i] & 240) == 224 && i+2 < 20 && (data[10+i+1] & 192) == 128 && (data[10+i+2] & 192) == 128)
                                 {
                                     rec.terminalDisplayName = rec.terminalDisplayName + mapper.seltavanJapToUnicode(new byte[]{(byte)data[10+i], (byte)data[10+i+1], (byte)data[10+i+2]});
                                     i+=2;

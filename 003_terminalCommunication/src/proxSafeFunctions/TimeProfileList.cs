@@ -49,12 +49,12 @@ namespace terminalCommunication.proxSafeFunctions
 								timeRecord.timeProfileName += mapper.seltavanJapToUnicode(new byte[1]
 									{ reply[i + 10] } );
 							
-							} else if ( (reply[i + 10] & 0xE0) == 0xC0 && reply.Length > i + 1 
+							} else if ( (reply[i + 10] & 0xE0) == 0xC0 && i + 1 < 10
 								&& (reply[i+10+1] & 0xC0) == 0x80) {
         					
 								timeRecord.timeProfileName += mapper.seltavanJapToUnicode(new byte[2] { reply[i + 10], reply[i + 10 + 1 ]});
 								i++;
-							} else if ( (reply[i+10] & 0xF0) == 0xE0 && reply.Length > i + 2
+							} else if ( (reply[i+10] & 0xF0) == 0xE0 && i + 2 < 10
 								&& (reply[i+10+1] & 0xC0) == 0x80 && (reply[i+10+2] & 0xC0) == 0x80  ) {
 								timeRecord.timeProfileName += mapper.seltavanJapToUnicode(new byte[3] { reply[i + 10], reply[i + 10 + 1 ], reply[i + 10 +2 ]});
 								i+=2;
@@ -171,8 +171,7 @@ namespace terminalCommunication.proxSafeFunctions
 		}
 
 		/// <summary>
-		/// Returns false at the first record that throws; false results from single writes are not
-		/// checked.
+		/// Returns false at the first record that is not stored or throws.
 		/// </summary>
 		public bool writeTimeProfileRecordList(ArrayList list,string busAddress)
 		{
@@ -180,7 +179,8 @@ namespace terminalCommunication.proxSafeFunctions
 			{
 				for(int i=0; i < list.Count; i++)
 				{
-					writeTimeProfileRecord((TimeProfileRecord) list[i], busAddress);
+					if (!writeTimeProfileRecord((TimeProfileRecord) list[i], busAddress))
+						return false;
 				}
 				return true;
 			}

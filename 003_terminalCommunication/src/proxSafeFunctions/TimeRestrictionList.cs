@@ -110,7 +110,7 @@ namespace terminalCommunication.proxSafeFunctions
         }
 
         /// <summary>
-        /// Per-record false results are not checked. False is returned only when a write throws.
+        /// Returns false at the first record that is not stored or throws.
         /// </summary>
         public bool writeTimeRestrictionRecordList(ArrayList timeRestrictionList, String busAddress)
         {
@@ -118,7 +118,8 @@ namespace terminalCommunication.proxSafeFunctions
             {
                 for (int i = 0; i < timeRestrictionList.Count; i++)
                 {
-                    writeTimeRestrictionRecord((TimeRestrictionRecord)timeRestrictionList[i], busAddress);
+                    if (!writeTimeRestrictionRecord((TimeRestrictionRecord)timeRestrictionList[i], busAddress))
+                        return false;
                 }
                 return true;
             }

@@ -54,12 +54,12 @@ namespace terminalCommunication.proxSafeFunctions
                             {
                                 user.userTerminalDisplayName += mapper.seltavanJapToUnicode(new byte[] { resp[10 + i] });
                             }
-                            else if ((resp[10 + i] & 0xE0) == 0xC0 && resp.Length > i + 1 && ((resp[(10 + i + 1)] & 0xC0) == 0x80))
+                            else if ((resp[10 + i] & 0xE0) == 0xC0 && i + 1 < 15 && ((resp[(10 + i + 1)] & 0xC0) == 0x80))
                             {
                                 user.userTerminalDisplayName += mapper.seltavanJapToUnicode(new byte[] { resp[10 + i], resp[10 + i + 1] });
                                 i++;
                             }
-                            else if ((resp[10 + i] & 0xF0) == 0xE0 && resp.Length > i + 2 && ((resp[(10 + i + 1)] & 0xC0) == 0x80) && ((resp[(10 + i + 2)] & 0xC0) == 0x80))
+                            else if ((resp[10 + i] & 0xF0) == 0xE0 && i + 2 < 15 && ((resp[(10 + i + 1)] & 0xC0) == 0x80) && ((resp[(10 + i + 2)] & 0xC0) == 0x80))
                             {
                                 user.userTerminalDisplayName += mapper.seltavanJapToUnicode(new byte[] { resp[10 + i], resp[10 + i + 1], resp[10 + i + 2] });
                                 i += 2;
@@ -128,22 +128,21 @@ namespace terminalCommunication.proxSafeFunctions
                     // negative value. The hex text is still the 16-digit two's-complement form.
                     user.firstIdentificationData = Convert.ToString(Convert.ToInt64(tmp, 2), 16);
                 }
-                // Method 1 stores the ID as decimal text, not hex. More than 31 significant bits
-                // overflow Convert.ToInt32 and throw.
+                // Method 1 stores the ID as unsigned decimal text, not hex. More than 32
+                // significant bits overflow Convert.ToUInt32 and throw.
                 if (user.firstIdentificationMethod == 1)
                 {
-                    int tempFirstID = Convert.ToInt32(user.firstIdentificationData, 16);
+                    uint tempFirstID = Convert.ToUInt32(user.firstIdentificationData, 16);
                     user.firstIdentificationData = Convert.ToString(tempFirstID);
                 }
 
                 // The first ID data always occupies an 8-byte slot after method and length. The
-                // unused padding is skipped only when enough bytes remain for a following second
-                // ID.
+                // unused padding is skipped when at least a unique ID's three bytes follow it.
                 int offset = 28 + count + 1;
-                if (resp.Length > (offset + (8 - firstIntLength) + 5) && (8 - firstIntLength) > 0)
+                if (resp.Length > (offset + (8 - firstIntLength) + 2) && (8 - firstIntLength) > 0)
                     offset += (8 - firstIntLength);
                 int secDataCount = 0;
-                if (resp.Length > offset && resp.Length != offset + (8 - firstIntLength))
+                if (resp.Length > offset && resp.Length != 28 + count + 1 + (8 - firstIntLength))
                 {
                     // 0x80 in place of a second-ID method marks a 16-bit little-endian unique ID
                     // instead of a second identification.
@@ -175,7 +174,7 @@ namespace terminalCommunication.proxSafeFunctions
                             }
                             if (user.secondIdentificationMethod == 1)
                             {
-                                int tempSecID = Convert.ToInt32(user.secondIdentificationData, 16);
+                                uint tempSecID = Convert.ToUInt32(user.secondIdentificationData, 16);
                                 user.secondIdentificationData = Convert.ToString(tempSecID);
                             }
                         }
@@ -282,9 +281,10 @@ namespace terminalCommunication.proxSafeFunctions
                 command.Add((byte)(userLevel | (user.userNotification << 4)));
 
                 // Order matters: the first ID block comes before the second, then the optional
-                // unique ID, mirroring the layout readUserRecord parses.
-                addIdentificationsData(true, user, command);
-                addIdentificationsData(false, user, command);
+                // unique ID, mirroring the layout readUserRecord parses. An ID that cannot be
+                // converted fails the write.
+                if (!addIdentificationsData(true, user, command) || !addIdentificationsData(false, user, command))
+                    return false;
 
                 if (user.uniqueID != 0)
                 {
@@ -345,9 +345,9 @@ namespace terminalCommunication.proxSafeFunctions
                     method = user.secondIdentificationMethod;
                     data = user.secondIdentificationData;
 
-                    // An empty second ID adds nothing at all, so the record ends after the first
-                    // ID block.
-                    if (user.secondIdentificationData.Length == 0)
+                    // An empty (or null) second ID adds nothing at all, so the record ends after
+                    // the first ID block.
+                    if (String.IsNullOrEmpty(user.secondIdentificationData))
                         return true;
                 }
 
@@ -460,8 +460,7 @@ namespace terminalCommunication.proxSafeFunctions
         }
 
         /// <summary>
-        /// Per-record false results are ignored. The method returns false only if writeUserRecord
-        /// throws, so true does not mean every record was stored.
+        /// Stops at the first record that is not stored or throws and returns false.
         /// </summary>
         public bool writeUserRecordList(ArrayList userRecordList, String busAddress)
         {
@@ -469,7 +468,8 @@ namespace terminalCommunication.proxSafeFunctions
             {
                 for (int i = 0; i < userRecordList.Count; i++)
                 {
-                    writeUserRecord((UserRecord)userRecordList[i], busAddress);
+                    if (!writeUserRecord((UserRecord)userRecordList[i], busAddress))
+                        return false;
                 }
                 return true;
             }
