@@ -2,7 +2,9 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Net;
+using System.Net.Sockets;
 using System.Threading;
+using System.Threading.Tasks;
 using TCPIPadapter;
 using Xunit;
 
@@ -41,6 +43,26 @@ namespace tests
             Hashtable macs = adapter.getMacAddresses(1);
 
             Assert.Equal(new[] { Mac, "127.0.0.1" }, (string[])macs[Mac]);
+        }
+
+        [Fact]
+        public void GetMacAddresses_ListsAnAdapterThatAnswersTwice()
+        {
+            byte[] request = { 0x44, 0x49, 0x47, 0x49, 0x00, 0x01, 0x00, 0x06, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF };
+            using (UdpClient relay = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            {
+                relay.Client.ReceiveTimeout = 3000;
+                relay.Send(request, request.Length, new IPEndPoint(IPAddress.Loopback, 2362));
+                IPEndPoint standIn = null;
+                byte[] reply = relay.Receive(ref standIn);
+
+                Task<Hashtable> search = Task.Run(() => adapter.getMacAddresses(1));
+                // the adapter's reply a second time, while the search waits on port 2363
+                Thread.Sleep(300);
+                relay.Send(reply, reply.Length, new IPEndPoint(IPAddress.Loopback, 2363));
+
+                Assert.Equal(new[] { Mac, "127.0.0.1" }, (string[])search.Result[Mac]);
+            }
         }
 
         [Fact]

@@ -13,10 +13,11 @@ namespace TCPIPadapter
 	public class DigiConnect : ITCPIPadapter
 	{
 		/// <summary>
-		/// Boxed bool so it can be locked. It is true while a findDigiConnects thread is running
-		/// and is reset only when that thread ends.
+		/// True while a findDigiConnects thread is running and reset only when that thread ends;
+		/// read and set under searchLock.
 		/// </summary>
 		private static object searched = false;
+		private static readonly object searchLock = new object();
 		// MAC Adresses, IP Addresses and ProductNames of all Devices
 		private static ArrayList adapterInfos = new ArrayList();
 		/// <summary>
@@ -178,9 +179,8 @@ namespace TCPIPadapter
 					}
 					mac = mac.Remove(17).ToLower();
 					string ip = ep.Address.ToString();
-					// Add throws if a MAC is already a key, so two replies from one device make
-					// the whole call return null.
-					macs.Add(mac, new string[2] {mac, ip});
+					// A second reply from one device replaces the first.
+					macs[mac] = new string[2] {mac, ip};
 				}
 				return macs;
 			}
@@ -207,7 +207,7 @@ namespace TCPIPadapter
 		{
 			// The first caller starts a fresh broadcast. Callers that arrive while a search is
 			// running replay the cache instead.
-			lock(searched)
+			lock(searchLock)
 			{
 				if(! (bool)searched)
 				{
@@ -322,11 +322,14 @@ namespace TCPIPadapter
 			{}
 			finally
 			{
-				// Lets the next getMacAddresses(Delegate) call broadcast again.
-				searched = false;
 				if(uc!=null)
 				{
 					uc.Close();
+				}
+				// Lets the next getMacAddresses(Delegate) call broadcast again, once the port is free.
+				lock(searchLock)
+				{
+					searched = false;
 				}
 			}
 			
