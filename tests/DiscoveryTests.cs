@@ -46,7 +46,7 @@ namespace tests
         }
 
         [Fact]
-        public void GetMacAddresses_ListsAnAdapterThatAnswersTwice()
+        public async Task GetMacAddresses_ListsAnAdapterThatAnswersTwice()
         {
             byte[] request = { 0x44, 0x49, 0x47, 0x49, 0x00, 0x01, 0x00, 0x06, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF };
             using (UdpClient relay = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
@@ -58,10 +58,10 @@ namespace tests
 
                 Task<Hashtable> search = Task.Run(() => adapter.getMacAddresses(1));
                 // the adapter's reply a second time, while the search waits on port 2363
-                Thread.Sleep(300);
+                await Task.Delay(300);
                 relay.Send(reply, reply.Length, new IPEndPoint(IPAddress.Loopback, 2363));
 
-                Assert.Equal(new[] { Mac, "127.0.0.1" }, (string[])search.Result[Mac]);
+                Assert.Equal(new[] { Mac, "127.0.0.1" }, (string[])(await search)[Mac]);
             }
         }
 
