@@ -70,21 +70,21 @@ namespace deBusCommunication
         /// </summary>
         public ArrayList searchAnswer(ArrayList answer)
         {
-            bool SOM = false;//startofmessage
+            bool startOfMessage = false;
             ArrayList result = new ArrayList();
             for (int i = 0; i < answer.Count; i++)
             {
                 byte temp = (byte)answer[i];
-                if (temp == 0xFB && !SOM)
-                    SOM = true;
-                else if (temp == 0xFB && SOM)
+                if (temp == SOM && !startOfMessage)
+                    startOfMessage = true;
+                else if (temp == SOM && startOfMessage)
                 {
                     result.Clear();
                     return result;
                 }
-                else if (SOM)
+                else if (startOfMessage)
                 {
-                    if (temp == 0xFE)
+                    if (temp == STOP)
                         return result;
                     result.Add(temp);
                 }
@@ -104,7 +104,7 @@ namespace deBusCommunication
             for (int i = 0; i < answer.Count; i++)
             {
                 byte temp = (byte)answer[i];
-                if (temp == 0xF8)
+                if (temp == SHFT)
                 {
                     if (i < answer.Count - 1)
                     {
@@ -112,23 +112,23 @@ namespace deBusCommunication
                         temp = (byte)answer[i];
                         switch (temp)
                         {
-                            case 0x00:
-                                result.Add((byte)0xF8);
+                            case SHFT_REPLACEMENT:
+                                result.Add(SHFT);
                                 break;
-                            case 0x01:
-                                result.Add((byte)0xFB);
+                            case SOM_REPLACEMENT:
+                                result.Add(SOM);
                                 break;
-                            case 0x02:
-                                result.Add((byte)0xFD);
+                            case SOC_REPLACEMENT:
+                                result.Add(SOC);
                                 break;
-                            case 0x03:
-                                result.Add((byte)0xFE);
+                            case STOP_REPLACEMENT:
+                                result.Add(STOP);
                                 break;
                         }
                     }
                     continue;
                 }
-                result.Add((byte)temp);
+                result.Add(temp);
 
             }
             return result;
@@ -145,21 +145,21 @@ namespace deBusCommunication
             {
                 switch ((byte)command[i])
                 {
-                    case 0xF8:
-                        result.Add((byte)0xF8);
-                        result.Add((byte)0x00);
+                    case SHFT:
+                        result.Add(SHFT);
+                        result.Add(SHFT_REPLACEMENT);
                         break;
-                    case 0xFD:
-                        result.Add((byte)0xF8);
-                        result.Add((byte)0x02);
+                    case SOC:
+                        result.Add(SHFT);
+                        result.Add(SOC_REPLACEMENT);
                         break;
-                    case 0xFB:
-                        result.Add((byte)0xF8);
-                        result.Add((byte)0x01);
+                    case SOM:
+                        result.Add(SHFT);
+                        result.Add(SOM_REPLACEMENT);
                         break;
-                    case 0xFE:
-                        result.Add((byte)0xF8);
-                        result.Add((byte)0x03);
+                    case STOP:
+                        result.Add(SHFT);
+                        result.Add(STOP_REPLACEMENT);
                         break;
                     default:
                         result.Add(command[i]);

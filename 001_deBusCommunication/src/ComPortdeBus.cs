@@ -214,7 +214,7 @@ namespace deBusCommunication
             }
             set
             {
-                if (value >= 0xF7)
+                if (value >= MAX_COUNTER)
                 {
                     value = 1;
                 }
@@ -251,7 +251,7 @@ namespace deBusCommunication
                     commandArrayList.Insert(3, (byte)MessageCounter);
                 }
                 //crc:
-                commandArrayList.Insert(0, (byte)0xFD);
+                commandArrayList.Insert(0, SOC);
                 byte[] crc = createCRC(commandArrayList);
                 if (crc.Length == 2)
                 {
@@ -264,10 +264,10 @@ namespace deBusCommunication
                 }
                 commandArrayList.RemoveAt(0);
                 commandArrayList = replaceControlChars(commandArrayList);
-                commandArrayList.Add((byte)0xFE);
-                commandArrayList.Insert(0, (byte)0xFD);
-                commandArrayList.Insert(0, (byte)0xFF);
-                commandArrayList.Insert(0, (byte)0xFF);
+                commandArrayList.Add(STOP);
+                commandArrayList.Insert(0, SOC);
+                commandArrayList.Insert(0, DUMMY);
+                commandArrayList.Insert(0, DUMMY);
                 try
                 {
                     serialPort.DiscardOutBuffer();
@@ -315,7 +315,7 @@ namespace deBusCommunication
                     
                     restoredAnswerBuffer.RemoveAt(restoredAnswerBuffer.Count - 1);
                     restoredAnswerBuffer.RemoveAt(restoredAnswerBuffer.Count - 1);
-                    restoredAnswerBuffer.Insert(0, (byte)0xFB);
+                    restoredAnswerBuffer.Insert(0, SOM);
                     crc = createCRC(restoredAnswerBuffer);
                     restoredAnswerBuffer.RemoveAt(0);
                     if (crc.Length > 1)

@@ -283,7 +283,7 @@ namespace deBusCommunication
             }
             set
             {
-                if (value >= 0xF7 /*247*/)
+                if (value >= MAX_COUNTER)
                 {
                     value = 1;
                 }
@@ -337,7 +337,7 @@ namespace deBusCommunication
                     commandArrayList.Insert(3, (byte)MessageCounter);
                 }
                 //crc:
-                commandArrayList.Insert(0, (byte)0xFD);
+                commandArrayList.Insert(0, SOC);
                 byte[] crc = createCRC(commandArrayList);
                 if (crc.Length == 2)
                 {
@@ -350,10 +350,10 @@ namespace deBusCommunication
                 }
                 commandArrayList.RemoveAt(0);
                 commandArrayList = replaceControlChars(commandArrayList);
-                commandArrayList.Add((byte)0xFE);
-                commandArrayList.Insert(0, (byte)0xFD);
-                commandArrayList.Insert(0, (byte)0xFF);
-                commandArrayList.Insert(0, (byte)0xFF);
+                commandArrayList.Add(STOP);
+                commandArrayList.Insert(0, SOC);
+                commandArrayList.Insert(0, DUMMY);
+                commandArrayList.Insert(0, DUMMY);
 
                 try
                 {
@@ -394,7 +394,7 @@ namespace deBusCommunication
                                 int endIndex = 0;
                                 for (int ix = 0; ix < bytesRead; ix++)
                                 {
-                                    if (buffer[ix] == 0xFE)
+                                    if (buffer[ix] == STOP)
                                     {
                                         endIndex = ix;
                                         isRead = true;
@@ -437,7 +437,7 @@ namespace deBusCommunication
                         break;
                     }
                 }
-                if (restoredAnswerBuffer.Count > 0 && restoredAnswerBuffer.Count > 1)
+                if (restoredAnswerBuffer.Count > 1)
                 {
                     restoredAnswerBuffer = restoreControlChars(restoredAnswerBuffer);
 
@@ -447,7 +447,7 @@ namespace deBusCommunication
                     
                     restoredAnswerBuffer.RemoveAt(restoredAnswerBuffer.Count - 1);
                     restoredAnswerBuffer.RemoveAt(restoredAnswerBuffer.Count - 1);
-                    restoredAnswerBuffer.Insert(0, (byte)0xFB);
+                    restoredAnswerBuffer.Insert(0, SOM);
                     crc = createCRC(restoredAnswerBuffer);
                     restoredAnswerBuffer.RemoveAt(0);
                     if (crc.Length > 1)

@@ -171,7 +171,7 @@ namespace deBusCommunication
                     cmd.Insert(2, (byte)0x31);
                     cmd.Insert(3, (byte)MessageCounter);
                 }
-                cmd.Insert(0, (byte)0xFD);
+                cmd.Insert(0, SOC);
                 byte[] crc = createCRC(cmd);
                 if (crc.Length == 2)
                 {
@@ -184,10 +184,10 @@ namespace deBusCommunication
                 // escaped, and it is added back unescaped below.
                 cmd.RemoveAt(0);
                 cmd = replaceControlChars(cmd);
-                cmd.Add((byte)0xFE);
-                cmd.Insert(0, (byte)0xFD);
-                cmd.Insert(0, (byte)0xFF);
-                cmd.Insert(0, (byte)0xFF);
+                cmd.Add(STOP);
+                cmd.Insert(0, SOC);
+                cmd.Insert(0, DUMMY);
+                cmd.Insert(0, DUMMY);
                 try
                 {
                     byte[] data = (byte[])cmd.ToArray(typeof(byte));
@@ -246,7 +246,7 @@ namespace deBusCommunication
                     searchedAnswer.RemoveAt(searchedAnswer.Count - 1);
                     // The reply checksum is computed with the 0xFB start byte in front, just as
                     // the sender's was.
-                    searchedAnswer.Insert(0, (byte)0xFB);
+                    searchedAnswer.Insert(0, SOM);
                     crc = createCRC(searchedAnswer);
                     searchedAnswer.RemoveAt(0);
                     if (crc.Length > 1)
