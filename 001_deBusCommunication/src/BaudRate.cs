@@ -25,7 +25,7 @@ namespace deBusCommunication
 
         public static implicit operator int(BaudRate operand)
         {
-            return ((BaudRate)operand).getVal();
+            return operand.getVal();
         }
     }
 }

@@ -6,7 +6,7 @@ namespace deBusCommunication
 {
     /// <summary>
     /// Builds command frames for one bus device and decodes their replies. Every command starts
-    /// with the device address parsed as hex, then 0x11, then the command code.
+    /// with the device address parsed as hex, then the host address 0x11, then the command code.
     /// </summary>
     public class DeBusFunction : IDeBusFunction
     {
@@ -34,10 +34,10 @@ namespace deBusCommunication
             cmd.Add((byte)0x01);
             try
             {
-                // The address goes in front of the command code already added, and 0x11 goes
-                // second. For address "1A" the frame is 1A 11 01.
+                // The address goes in front of the command code already added, and the host
+                // address goes second. For address "1A" the frame is 1A 11 01.
                 cmd.Insert(0, Convert.ToByte(busAddress, 16));
-                cmd.Insert(1, Convert.ToByte(0x11));
+                cmd.Insert(1, BusAdresses.HOSTADDRESS);
                 byte[] answer = deBus.transmitCommand((byte[])cmd.ToArray(typeof(byte)));
                 if (errorCode != null)
                     errorCode = answer[3];
@@ -71,7 +71,7 @@ namespace deBusCommunication
             try
             {
                 cmd.Insert(0, Convert.ToByte(busAddress, 16));
-                cmd.Insert(1, Convert.ToByte(0x11));
+                cmd.Insert(1, BusAdresses.HOSTADDRESS);
                 byte[] answer = deBus.transmitCommand((byte[])cmd.ToArray(typeof(byte)));
                 if (errorCode != null)
                     errorCode = answer[3];
@@ -95,7 +95,7 @@ namespace deBusCommunication
             try
             {
                 cmd.Insert(0, Convert.ToByte(busAddress, 16));
-                cmd.Insert(1, Convert.ToByte(0x11));
+                cmd.Insert(1, BusAdresses.HOSTADDRESS);
                 byte[] answer = deBus.transmitCommand((byte[])cmd.ToArray(typeof(byte)));
                 // A reply that does not echo command 0x02 is rejected here, so a reply to some
                 // other command is never parsed as a version.
@@ -179,7 +179,7 @@ namespace deBusCommunication
             try
             {
                 cmd.Insert(0, Convert.ToByte(busAddress, 16));
-                cmd.Insert(1, Convert.ToByte(0x11));
+                cmd.Insert(1, BusAdresses.HOSTADDRESS);
                 byte[] answer = deBus.transmitCommand((byte[])cmd.ToArray(typeof(byte)));
                 if (errorCode != null)
                     errorCode = answer[3];
@@ -191,8 +191,7 @@ namespace deBusCommunication
                 String firmwareVersion = Convert.ToString(answer[11], 16) + "." + Convert.ToString(answer[10], 16);
                 //hardware version
                 String hardwareVersion = Convert.ToString(answer[13], 16) + "." + Convert.ToString(answer[12], 16);
-                VersionReply version = new VersionReply(serialNumber, deviceType, firmwareVersion, hardwareVersion);
-                return version;
+                return new VersionReply(serialNumber, deviceType, firmwareVersion, hardwareVersion);
             }
             catch (Exception ex)
             {
@@ -228,14 +227,14 @@ namespace deBusCommunication
             try
             {
                 cmd.Insert(0, Convert.ToByte(broadcastAdr, 16));
-                cmd.Insert(1, Convert.ToByte(0x11));
+                cmd.Insert(1, BusAdresses.HOSTADDRESS);
                 cmd.Add((byte)version.SerialNumber);
                 cmd.Add((byte)(version.SerialNumber >> 8));
                 cmd.Add((byte)(version.SerialNumber >> 16));
                 cmd.Add((byte)(version.SerialNumber >> 24));
                 cmd.Add((byte)(version.DeviceType));
                 cmd.Add((byte)(version.DeviceType >> 8));
-                cmd.Add((byte)Convert.ToByte(newBusAddress, 16));
+                cmd.Add(Convert.ToByte(newBusAddress, 16));
                 byte[] answer = deBus.transmitCommand((byte[])cmd.ToArray(typeof(byte)));
                 if (errorCode != null)
                     errorCode = answer[3];
@@ -265,15 +264,14 @@ namespace deBusCommunication
             try
             {
                 cmd.Insert(0, Convert.ToByte(busAddress, 16));
-                cmd.Insert(1, Convert.ToByte(0x11));
+                cmd.Insert(1, BusAdresses.HOSTADDRESS);
                 byte[] answer = deBus.transmitCommand((byte[])cmd.ToArray(typeof(byte)));
                 if (errorCode != null)
                     errorCode = answer[3];
                 int maxPollDiv8 = answer[5] << 8 | answer[4];
                 int minBreakMilliSeconds = answer[7] << 8 | answer[6];
                 int maxDcDcDelayMillisec = answer[9] << 8 | answer[8];
-                Timing timing = new Timing(maxPollDiv8, minBreakMilliSeconds, maxDcDcDelayMillisec);
-                return timing;
+                return new Timing(maxPollDiv8, minBreakMilliSeconds, maxDcDcDelayMillisec);
             }
             catch (Exception ex)
             {
@@ -297,7 +295,7 @@ namespace deBusCommunication
             try
             {
                 cmd.Insert(0, Convert.ToByte(busAddress, 16));
-                cmd.Insert(1, Convert.ToByte(0x11));
+                cmd.Insert(1, BusAdresses.HOSTADDRESS);
                 cmd.Add(modeType);
                 if (data != null)
                 {
@@ -334,7 +332,7 @@ namespace deBusCommunication
             try
             {
                 cmd.Insert(0, Convert.ToByte(busAddress, 16));
-                cmd.Insert(1, Convert.ToByte(0x11));
+                cmd.Insert(1, BusAdresses.HOSTADDRESS);
                 byte[] answer = deBus.transmitCommand((byte[])cmd.ToArray(typeof(byte)));
                 if (errorCode != null)
                     errorCode = answer[3];
@@ -361,7 +359,7 @@ namespace deBusCommunication
             try
             {
                 cmd.Insert(0, Convert.ToByte(busAddress, 16));
-                cmd.Insert(1, Convert.ToByte(0x11));
+                cmd.Insert(1, BusAdresses.HOSTADDRESS);
                 byte[] answer = deBus.transmitCommand((byte[])cmd.ToArray(typeof(byte)));
                 if (errorCode != null)
                     errorCode = answer[3];
@@ -389,7 +387,7 @@ namespace deBusCommunication
             try
             {
                 cmd.Insert(0, Convert.ToByte(busAddress, 16));
-                cmd.Insert(1, Convert.ToByte(0x11));
+                cmd.Insert(1, BusAdresses.HOSTADDRESS);
                 cmd.Add(tim);
                 cmd.Add(os);
                 byte[] answer = deBus.transmitCommand((byte[])cmd.ToArray(typeof(byte)));

@@ -106,10 +106,10 @@ namespace terminalCommunication
         {
             try
             {
-                // Mutates the caller's list: it prepends the bus address, parsed as hex, and 0x11.
-                // Reusing the same list would stack the header twice.
+                // Mutates the caller's list: it prepends the bus address, parsed as hex, and the
+                // host address. Reusing the same list would stack the header twice.
                 command.Insert(0, Convert.ToByte(busAddress,16));
-                command.Insert(1, Convert.ToByte(0x11));
+                command.Insert(1, BusAdresses.HOSTADDRESS);
                 return communcation.transmitCommand((byte[])command.ToArray(typeof(byte)));
             }
             catch (Exception e)
@@ -123,7 +123,7 @@ namespace terminalCommunication
             try
             {
                 command.Insert(0, Convert.ToByte(busAddress, 16));
-                command.Insert(1, Convert.ToByte(0x11));
+                command.Insert(1, BusAdresses.HOSTADDRESS);
 
                 FileOperations fo = null;
                 // The check and the Add are done under the table's lock, so two first calls for

@@ -25,7 +25,7 @@ namespace terminalCommunication.proxSafeFunctions
             try
             {
                 // Request body: 0x10, 0x04, file code 0x08, then the element ID low byte first.
-                // The port prepends the bus address and 0x11.
+                // The port prepends the bus address and the host address.
                 ArrayList command = new ArrayList();
                 command.Add((byte)0x10);
                 command.Add((byte)0x04);
