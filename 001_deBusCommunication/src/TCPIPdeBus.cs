@@ -506,12 +506,12 @@ namespace deBusCommunication
         /// <returns>ArrayList</returns>
         public static ArrayList byteArrayToArrayList(byte[] array)
         {
-            ArrayList returnyArray = new ArrayList();
+            ArrayList returnArray = new ArrayList();
             for (int i = 0; i < array.Length; i++)
             {
-                returnyArray.Add(array[i]);
+                returnArray.Add(array[i]);
             }
-            return returnyArray;
+            return returnArray;
         }
     }
 }

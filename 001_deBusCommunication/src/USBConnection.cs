@@ -88,13 +88,13 @@ namespace deBusCommunication
         };
 
         // Singleton
-        private static Object o = new Object();
+        private static Object instanceLock = new Object();
         private static USBConnection instance = null;
 
         // Access for outside:
         public static USBConnection getInstance()
         {
-            lock (o)
+            lock (instanceLock)
             {
                 if (instance == null)
                 {
@@ -113,13 +113,13 @@ namespace deBusCommunication
         // Constructor
         private USBConnection()
         {
-            int ret = R1kLibInit();
+            R1kLibInit();
         }
 
         // Destructor
         ~USBConnection()
         {
-            int ret = R1kLibCloseRadios();
+            R1kLibCloseRadios();
         }
 
         public int R1kLibInit()

@@ -67,7 +67,7 @@ namespace deBusCommunication
         }
 
         private USBConnection usbConnection;
-        private bool USB_Open;
+        private bool usbOpen;
       
 
         private uint usbID;
@@ -99,11 +99,11 @@ namespace deBusCommunication
         }
 
         /// <summary>
-        /// USB_Open is true only when the radio opens and takes the baud rate.
+        /// usbOpen is true only when the radio opens and takes the baud rate.
         /// </summary>
         public bool openPort()
         {
-            if (!USB_Open)
+            if (!usbOpen)
             {
                 try
                 {
@@ -111,17 +111,17 @@ namespace deBusCommunication
                     if (result == 0)
                         result = usbConnection.R1kLibSetRegisterId(usbID, 1, (uint)baudRate);
                     if (result == 0)
-                        USB_Open = true;
+                        usbOpen = true;
                     else
-                        USB_Open = false;
+                        usbOpen = false;
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     closePort();
                     return false;
                 }
             }
-            return USB_Open;
+            return usbOpen;
         }
 
         public bool closePort()
@@ -129,7 +129,7 @@ namespace deBusCommunication
             int result = usbConnection.R1kLibCloseRadioId(usbID);
             if (result == 0)
             {
-                USB_Open = false;
+                usbOpen = false;
                 return true;
             }
             return false;
@@ -137,7 +137,7 @@ namespace deBusCommunication
 
         public bool isOpen()
         {
-            return USB_Open;
+            return usbOpen;
         }
 
         ~USBdeBus()
@@ -158,7 +158,7 @@ namespace deBusCommunication
                     if (!openPort())
                         throw new Exception("connection error");
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     closePort();
                     throw new Exception("connection error");
@@ -194,7 +194,7 @@ namespace deBusCommunication
                     if (usbConnection.R1kLibSendDataId(usbID, data, (uint)data.Length) != 0)
                         throw new Exception("connection error");
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     closePort();
                     throw new Exception("connection error");
@@ -209,22 +209,21 @@ namespace deBusCommunication
                     System.Threading.Thread.Sleep(answerWaitPeriod);
                     try
                     {
-                        uint nrp = 0;
-                        usbConnection.R1kLibNewDataAvailableId(usbID, ref nrp);
-                        if (nrp > 0)
+                        uint pending = 0;
+                        usbConnection.R1kLibNewDataAvailableId(usbID, ref pending);
+                        if (pending > 0)
                         {
-                            uint len = nrp;
-                            // The buffer holds exactly the len pending bytes that are copied out.
-                            byte[] packet = new byte[len];
-                            int result = usbConnection.R1kLibReceiveDataId(usbID, packet, len);
+                            // The buffer holds exactly the pending bytes that are copied out.
+                            byte[] packet = new byte[pending];
+                            usbConnection.R1kLibReceiveDataId(usbID, packet, pending);
 
-                            for (int j = 0; j < len; j++)
+                            for (int j = 0; j < pending; j++)
                             {
                                 toRead.Add(packet[j]);
                             }
                         }
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
                         closePort();
                         throw new Exception("connection error");
@@ -240,8 +239,8 @@ namespace deBusCommunication
                 if (searchedAnswer.Count > 1)
                 {
                     searchedAnswer = restoreControlChars(searchedAnswer);
-                    byte sqc = (byte)searchedAnswer[searchedAnswer.Count - 1];
-                    byte lqc = (byte)searchedAnswer[searchedAnswer.Count - 2];
+                    byte crcMSB = (byte)searchedAnswer[searchedAnswer.Count - 1];
+                    byte crcLSB = (byte)searchedAnswer[searchedAnswer.Count - 2];
                     searchedAnswer.RemoveAt(searchedAnswer.Count - 1);
                     searchedAnswer.RemoveAt(searchedAnswer.Count - 1);
                     // The reply checksum is computed with the 0xFB start byte in front, just as
@@ -251,7 +250,7 @@ namespace deBusCommunication
                     searchedAnswer.RemoveAt(0);
                     if (crc.Length > 1)
                     {
-                        if ((lqc == crc[0]) && (sqc == crc[1]))
+                        if ((crcLSB == crc[0]) && (crcMSB == crc[1]))
                         {
                             // Only a reply whose checksum matches advances the counter.
                             actuallyTransmit = 0;
