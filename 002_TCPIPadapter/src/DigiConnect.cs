@@ -16,7 +16,7 @@ namespace TCPIPadapter
 		/// True while a findDigiConnects thread is running and reset only when that thread ends;
 		/// read and set under searchLock.
 		/// </summary>
-		private static object searched = false;
+		private static bool searched = false;
 		private static readonly object searchLock = new object();
 		// MAC Adresses, IP Addresses and ProductNames of all Devices
 		private static ArrayList adapterInfos = new ArrayList();
@@ -36,8 +36,6 @@ namespace TCPIPadapter
 		/// <returns>IP Address</returns>
 		public IPAddress getIpAddress(string macAddress)
 		{   
-			// Holds the sender of the latest reply, whether or not its MAC matched.
-			IPAddress returnIp;
 			// Set the UDP destination port to number 2362.
 			int udp_dest_port = 2362; 
 
@@ -94,13 +92,11 @@ namespace TCPIPadapter
 						// colon.
 						mac = mac.Remove(17);
 
-                        returnIp = ep.Address;
-
 						// The match ignores case, but the caller must pass the same
 						// colon-separated, two-digit hex form.
 						if(macAddress.ToLower().Equals(mac.ToLower()))
 						{
-                            return returnIp;
+                            return ep.Address;
 						}
 					}
 					if(i == 10)
@@ -209,7 +205,7 @@ namespace TCPIPadapter
 			// running replay the cache instead.
 			lock(searchLock)
 			{
-				if(! (bool)searched)
+				if(!searched)
 				{
 					searched = true;
 
