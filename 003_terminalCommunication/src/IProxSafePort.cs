@@ -51,12 +51,8 @@ namespace terminalCommunication
         IUserPropertyList UserProperty();
         IPolling Poll();
         ILocationReportList LocationReportList();
-        /// <summary>
-        /// The new keyword hides the inherited testConnection overloads, so calls through the base
-        /// interface do not reach these.
-        /// </summary>
-        new bool testConnection(string busAddress, out IVersionReply ver);
-        new bool testConnection(string busAddress);
+        bool testConnection(string busAddress, out IVersionReply ver);
+        bool testConnection(string busAddress);
 
         ITimeRestrictionList TimeRestriction();
         ICabinetCommunication CabinetCommunications();

@@ -19,7 +19,7 @@ namespace terminalCommunication
             USB = 2
         }
 
-        private IComPortdeBus communcation;
+        private IComPortdeBus communication;
         private ITerminalConfigurations terminalConfig;
         private ITerminalRecordList terminalRecordList;
         private Hashtable allTerminalBusAddressOP;
@@ -44,14 +44,14 @@ namespace terminalCommunication
             switch (connectionType)
             {
                 case ConnType.COM:
-                    this.communcation = (IComPortdeBus)new ComPortdeBus(portName);
+                    this.communication = new ComPortdeBus(portName);
                     break;
                 case ConnType.TCPIP:
                     // Uses TCP port 2101 with encryption 0 when the connection type is TCPIP.
-                    this.communcation = (IComPortdeBus)new TCPIPdeBus(portName, 2101, 0);
+                    this.communication = new TCPIPdeBus(portName, 2101, 0);
                     break;
                 case ConnType.USB:
-                    this.communcation = (IComPortdeBus)new USBdeBus(portName);
+                    this.communication = new USBdeBus(portName);
                     break;
                 // An unknown connection type leaves the transport null, and any later call through
                 // it throws.
@@ -67,7 +67,7 @@ namespace terminalCommunication
         {
             if (hostName.Equals(""))
                 hostName = "emptyName";
-            communcation = new TCPIPdeBus(hostName, tcpPort, encryption);
+            communication = new TCPIPdeBus(hostName, tcpPort, encryption);
             allTerminalBusAddressOP = Hashtable.Synchronized(new Hashtable());
             fileOperation = new FileOperations(this);
         }
@@ -76,7 +76,7 @@ namespace terminalCommunication
         {
             if (portName.Equals(""))
                 portName = "emptyName";
-            communcation = new ComPortdeBus(portName);
+            communication = new ComPortdeBus(portName);
             allTerminalBusAddressOP = Hashtable.Synchronized(new Hashtable());
             fileOperation = new FileOperations(this);
         }
@@ -85,7 +85,7 @@ namespace terminalCommunication
         {
             if (portName.Equals(""))
                 portName = "emptyName";
-            communcation = new ComPortdeBus(portName, baudRate);
+            communication = new ComPortdeBus(portName, baudRate);
             allTerminalBusAddressOP = Hashtable.Synchronized(new Hashtable());
             fileOperation = new FileOperations(this);
         }
@@ -110,7 +110,7 @@ namespace terminalCommunication
                 // host address. Reusing the same list would stack the header twice.
                 command.Insert(0, Convert.ToByte(busAddress,16));
                 command.Insert(1, BusAdresses.HOSTADDRESS);
-                return communcation.transmitCommand((byte[])command.ToArray(typeof(byte)));
+                return communication.transmitCommand((byte[])command.ToArray(typeof(byte)));
             }
             catch (Exception e)
             {
@@ -157,7 +157,7 @@ namespace terminalCommunication
                 }
 
 
-                return communcation.transmitCommand((byte[])command.ToArray(typeof(byte)));
+                return communication.transmitCommand((byte[])command.ToArray(typeof(byte)));
             }
             catch (Exception e)
             {
@@ -182,7 +182,7 @@ namespace terminalCommunication
                     fo.openFile(fileType, busAddress);
                     // The command already holds the two header bytes from before the failure, so
                     // it is resent as built.
-                    return communcation.transmitCommand((byte[])command.ToArray(typeof(byte)));
+                    return communication.transmitCommand((byte[])command.ToArray(typeof(byte)));
                 }
 
                 throw e;
@@ -263,7 +263,7 @@ namespace terminalCommunication
         {
             try
             {
-                return communcation.closePort();
+                return communication.closePort();
             }
             catch
             {
@@ -277,7 +277,7 @@ namespace terminalCommunication
             {
                 // Runs the version query on a worker thread so the test gives up after 10 seconds.
                 // connection stays false if the thread has not finished.
-                testConn test = new testConn(busAddress, communcation.DeBusFunction());
+                testConn test = new testConn(busAddress, communication.DeBusFunction());
 
                 Thread testThread = new Thread(new ThreadStart(test.test));
                 testThread.Start();
@@ -299,7 +299,7 @@ namespace terminalCommunication
         {
             try
             {
-                testConn test = new testConn(busAddress, communcation.DeBusFunction());
+                testConn test = new testConn(busAddress, communication.DeBusFunction());
 
                 Thread testThread = new Thread(new ThreadStart(test.test));
                 testThread.Start();
@@ -318,21 +318,21 @@ namespace terminalCommunication
         private class testConn
         {
             private String busAddress;
-            private IDeBusFunction version;
+            private IDeBusFunction deBusFunction;
             private bool connection;
             private IVersionReply verRep;
 
-            public testConn(String busAddress, IDeBusFunction version)
+            public testConn(String busAddress, IDeBusFunction deBusFunction)
             {
                 this.busAddress = busAddress;
-                this.version = version;
+                this.deBusFunction = deBusFunction;
             }
 
             public void test()
             {
                 try
                 {
-                    verRep = version.getVersion(busAddress);
+                    verRep = deBusFunction.getVersion(busAddress);
                     connection = true;
                 }
                 catch
@@ -357,11 +357,11 @@ namespace terminalCommunication
         {
             get
             {
-                return communcation.ComBaudRate;
+                return communication.ComBaudRate;
             }
             set
             {
-                communcation.ComBaudRate = value;
+                communication.ComBaudRate = value;
             }
         }
 
@@ -369,11 +369,11 @@ namespace terminalCommunication
         {
             get
             {
-                return communcation.MessageCounting;
+                return communication.MessageCounting;
             }
             set
             {
-                communcation.MessageCounting = value;
+                communication.MessageCounting = value;
             }
         }
 
@@ -381,11 +381,11 @@ namespace terminalCommunication
         {
             get
             {
-                return communcation.Retransmit;
+                return communication.Retransmit;
             }
             set
             {
-                communcation.Retransmit = value;
+                communication.Retransmit = value;
             }
         }
 
@@ -393,11 +393,11 @@ namespace terminalCommunication
         {
             get
             {
-                return communcation.AnswerWaitPeriod;
+                return communication.AnswerWaitPeriod;
             }
             set
             {
-                communcation.AnswerWaitPeriod = value;
+                communication.AnswerWaitPeriod = value;
             }
         }
 
@@ -405,11 +405,11 @@ namespace terminalCommunication
         {
             get
             {
-                return communcation.WaitForAnswerPeriods;
+                return communication.WaitForAnswerPeriods;
             }
             set
             {
-                communcation.WaitForAnswerPeriods = value;
+                communication.WaitForAnswerPeriods = value;
             }
         }
 
@@ -417,7 +417,7 @@ namespace terminalCommunication
         {
             get
             {
-                return communcation.SSLinitialized;
+                return communication.SSLinitialized;
             }
         }
 
@@ -425,11 +425,11 @@ namespace terminalCommunication
         {
             get
             {
-                return communcation.PortName;
+                return communication.PortName;
             }
             set
             {
-                communcation.PortName = value;
+                communication.PortName = value;
             }
         }
         #endregion
@@ -439,17 +439,17 @@ namespace terminalCommunication
 
         public bool openPort()
         {
-            return communcation.openPort();
+            return communication.openPort();
         }
 
         public bool isOpen()
         {
-            return communcation.isOpen();
+            return communication.isOpen();
         }
 
         public byte[] transmitCommand(byte[] command)
         {
-            return communcation.transmitCommand(command);
+            return communication.transmitCommand(command);
         }
         #endregion
 
@@ -458,7 +458,7 @@ namespace terminalCommunication
 
         public IDeBusFunction DeBusFunction()
         {
-            return communcation.DeBusFunction();
+            return communication.DeBusFunction();
         }
 
 
