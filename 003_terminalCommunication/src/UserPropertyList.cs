@@ -61,8 +61,8 @@ namespace terminalCommunication
 				{
                     ArrayList cmd = new ArrayList();
 					cmd.Add((byte)0x10);
-					cmd.Add((byte)0x04);
-					cmd.Add((byte)0x0B);					
+					cmd.Add((byte)FileOperation.Read);
+					cmd.Add((byte)FileType.UserPropertiesList);					
 					cmd.Add((byte)elementUserID);					
 					cmd.Add((byte)(elementUserID>>8));
 					cmd.Add(objectCounter);
@@ -281,8 +281,8 @@ namespace terminalCommunication
 						int objCounter=0;
 						
 						cmd.Add((byte)0x10);
-						cmd.Add((byte)0x05);
-						cmd.Add((byte)0x0B);
+						cmd.Add((byte)FileOperation.Write);
+						cmd.Add((byte)FileType.UserPropertiesList);
 						cmd.Add((byte)userRec.userIndex);					
 						cmd.Add((byte)(userRec.userIndex>>8));					
 
@@ -434,8 +434,8 @@ namespace terminalCommunication
 					ArrayList cmd=new ArrayList();
 
 					cmd.Add((byte)0x10);
-					cmd.Add((byte)0x05);
-					cmd.Add((byte)0x0B);
+					cmd.Add((byte)FileOperation.Write);
+					cmd.Add((byte)FileType.UserPropertiesList);
 					cmd.Add((byte)userIndex);					
 					cmd.Add((byte)(userIndex>>8));
 					cmd.Add((byte)0x00);

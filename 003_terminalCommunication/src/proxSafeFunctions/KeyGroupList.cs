@@ -58,16 +58,16 @@ namespace terminalCommunication.proxSafeFunctions
                         {
                             if(data[10+i] < 192)
                             {
-                                group.keyTagGroupName = group.keyTagGroupName + mapper.seltavanJapToUnicode(new byte[]{(byte)data[10+i]});
+                                group.keyTagGroupName = group.keyTagGroupName + mapper.seltavanJapToUnicode(new byte[]{data[10+i]});
                             }
                             else if((data[10+i] & 224) == 192 && i+1 < 15 && (data[10+i+1] & 192) == 128)
                             {
-                                group.keyTagGroupName = group.keyTagGroupName + mapper.seltavanJapToUnicode(new byte[]{(byte)data[10+i], (byte)data[10+i+1]});
+                                group.keyTagGroupName = group.keyTagGroupName + mapper.seltavanJapToUnicode(new byte[]{data[10+i], data[10+i+1]});
                                 i+=1;
                             }
                             else if((data[10+i] & 240) == 224 && i+2 < 15 && (data[10+i+1] & 192) == 128 && (data[10+i+2] & 192) == 128)
                             {
-                                group.keyTagGroupName = group.keyTagGroupName + mapper.seltavanJapToUnicode(new byte[]{(byte)data[10+i], (byte)data[10+i+1], (byte)data[10+i+2]});
+                                group.keyTagGroupName = group.keyTagGroupName + mapper.seltavanJapToUnicode(new byte[]{data[10+i], data[10+i+1], data[10+i+2]});
                                 i+=2;
                             }
                             else
@@ -77,7 +77,7 @@ namespace terminalCommunication.proxSafeFunctions
                         }
                         else
                         {
-						    group.keyTagGroupName = group.keyTagGroupName + mapper.seltavanJapToUnicode(new byte[]{(byte)data[10+i]});
+						    group.keyTagGroupName = group.keyTagGroupName + mapper.seltavanJapToUnicode(new byte[]{data[10+i]});
                         }
 					}
 				}

@@ -35,8 +35,8 @@ namespace terminalCommunication.proxSafeFunctions
 			{
 				ArrayList datastream = new ArrayList();
 				datastream.Add((byte) 0x10);
-				datastream.Add((byte) 0x04);
-				datastream.Add((byte) 0x05);
+				datastream.Add((byte) FileOperation.Read);
+				datastream.Add((byte) FileType.KeyRecordList);
 				// Element ID is sent low byte first, limiting it to 16 bits.
 				datastream.Add((byte) elementID);
 				datastream.Add((byte) (elementID >> 8));
@@ -48,8 +48,8 @@ namespace terminalCommunication.proxSafeFunctions
 				KeyTagRecord keyRecord = new KeyTagRecord();
 				// Reply fields are little-endian, e.g. bytes 6=0x02, 7=0x01 give element 0x0102 =
 				// 258.
-				keyRecord.elementID = (int) ((reply[7] << 8) | reply[6]);
-				keyRecord.maxElementID = (int) ((reply[9] << 8) | reply[8]);
+				keyRecord.elementID = (reply[7] << 8) | reply[6];
+				keyRecord.maxElementID = (reply[9] << 8) | reply[8];
 
 
 				// Name field is 15 bytes at offset 10; 0x00 and 0x20 are skipped, so every space
@@ -183,8 +183,8 @@ namespace terminalCommunication.proxSafeFunctions
 			{
 				ArrayList datastream = new ArrayList();
 				datastream.Add((byte) 0x10);
-				datastream.Add((byte) 0x05);
-				datastream.Add((byte) 0x05);
+				datastream.Add((byte) FileOperation.Write);
+				datastream.Add((byte) FileType.KeyRecordList);
 				datastream.Add((byte) keyTagRecord.elementID);
 				datastream.Add((byte) (keyTagRecord.elementID >> 8));
 				datastream.Add((byte) keyTagRecord.maxElementID);

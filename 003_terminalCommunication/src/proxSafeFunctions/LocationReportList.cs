@@ -18,8 +18,8 @@ namespace terminalCommunication.proxSafeFunctions
             {
                 ArrayList command = new ArrayList();
                 command.Add((byte)0x10);
-                command.Add((byte)0x04);
-                command.Add((byte)0x10);
+                command.Add((byte)FileOperation.Read);
+                command.Add((byte)FileType.LocationReportList);
                 command.Add((byte)index);
                 command.Add((byte)(index >> 8));
                 byte[] resp = proxPort.transmitToProxSafeTerminal(command, terminalBusAddress, FileType.LocationReportList);
@@ -44,14 +44,14 @@ namespace terminalCommunication.proxSafeFunctions
                     locationReport.GID_DIDAddress = resp[43];
                     // Version text is the high byte in hex, a dot, then the low byte as 2 hex
                     // digits. For example, bytes 0x05, 0x02 give "2.05".
-                    locationReport.fimwareVersion = Convert.ToString(resp[45], 16).ToString() + "." + Convert.ToString(resp[44], 16).ToString().PadLeft(2, '0');
-                    locationReport.hardwareVersion = Convert.ToString(resp[47], 16).ToString() + "." + Convert.ToString(resp[46], 16).ToString().PadLeft(2, '0');
-                    locationReport.DeviceID = Convert.ToString(resp[49], 16).ToString() + (Convert.ToString(resp[48], 16)).PadLeft(2, '0');
+                    locationReport.fimwareVersion = Convert.ToString(resp[45], 16) + "." + Convert.ToString(resp[44], 16).PadLeft(2, '0');
+                    locationReport.hardwareVersion = Convert.ToString(resp[47], 16) + "." + Convert.ToString(resp[46], 16).PadLeft(2, '0');
+                    locationReport.DeviceID = Convert.ToString(resp[49], 16) + (Convert.ToString(resp[48], 16)).PadLeft(2, '0');
                     if (resp.Length > 50)
                     {
                         // The serial number is 4 bytes shown as hex, most significant byte first,
                         // with only the top byte unpadded.
-                        locationReport.deviceSNR = Convert.ToString(resp[53], 16).ToString() + (Convert.ToString(resp[52], 16)).PadLeft(2, '0') + (Convert.ToString(resp[51], 16)).PadLeft(2, '0') + (Convert.ToString(resp[50], 16)).PadLeft(2, '0');
+                        locationReport.deviceSNR = Convert.ToString(resp[53], 16) + (Convert.ToString(resp[52], 16)).PadLeft(2, '0') + (Convert.ToString(resp[51], 16)).PadLeft(2, '0') + (Convert.ToString(resp[50], 16)).PadLeft(2, '0');
                         if (resp.Length > 54)
                             locationReport.locRoute = resp[54];
                     }

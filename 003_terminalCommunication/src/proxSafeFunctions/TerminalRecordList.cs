@@ -52,16 +52,16 @@ namespace terminalCommunication.proxSafeFunctions
                             {
                                 if(data[10+i] < 192)
                                 {
-                                    rec.terminalDisplayName = rec.terminalDisplayName + mapper.seltavanJapToUnicode(new byte[]{(byte)data[10+i]});
+                                    rec.terminalDisplayName = rec.terminalDisplayName + mapper.seltavanJapToUnicode(new byte[]{data[10+i]});
                                 }
                                 else if((data[10+i] & 224) == 192 && i+1 < 20 && (data[10+i+1] & 192) == 128)
                                 {
-                                    rec.terminalDisplayName = rec.terminalDisplayName + mapper.seltavanJapToUnicode(new byte[]{(byte)data[10+i], (byte)data[10+i+1]});
+                                    rec.terminalDisplayName = rec.terminalDisplayName + mapper.seltavanJapToUnicode(new byte[]{data[10+i], data[10+i+1]});
                                     i+=1;
                                 }
                                 else if((data[10+i] & 240) == 224 && i+2 < 20 && (data[10+i+1] & 192) == 128 && (data[10+i+2] & 192) == 128)
                                 {
-                                    rec.terminalDisplayName = rec.terminalDisplayName + mapper.seltavanJapToUnicode(new byte[]{(byte)data[10+i], (byte)data[10+i+1], (byte)data[10+i+2]});
+                                    rec.terminalDisplayName = rec.terminalDisplayName + mapper.seltavanJapToUnicode(new byte[]{data[10+i], data[10+i+1], data[10+i+2]});
                                     i+=2;
                                 }
                                 else
@@ -71,7 +71,7 @@ namespace terminalCommunication.proxSafeFunctions
                             }
                             else
                             {
-							    rec.terminalDisplayName = rec.terminalDisplayName + mapper.seltavanJapToUnicode(new byte[]{(byte)data[10+i]});
+							    rec.terminalDisplayName = rec.terminalDisplayName + mapper.seltavanJapToUnicode(new byte[]{data[10+i]});
                             }
 						}
 					}

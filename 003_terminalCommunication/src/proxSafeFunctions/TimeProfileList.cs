@@ -29,8 +29,8 @@ namespace terminalCommunication.proxSafeFunctions
 			{
 				ArrayList datastream = new ArrayList();
 				datastream.Add((byte) 0x10);
-				datastream.Add((byte) 0x04);
-				datastream.Add((byte) 0x02);
+				datastream.Add((byte) FileOperation.Read);
+				datastream.Add((byte) FileType.TimeProfileList);
 				datastream.Add((byte) elementID);
 				datastream.Add((byte) (elementID >> 8));
 
@@ -38,8 +38,8 @@ namespace terminalCommunication.proxSafeFunctions
 				reply = proxPort.transmitToProxSafeTerminal(datastream, busAddress, FileType.TimeProfileList);
 
 				TimeProfileRecord timeRecord = new TimeProfileRecord();
-				timeRecord.elementID				= (int) ((reply[7] << 8) | reply[6]);
-				timeRecord.maxElementID				= (int) ((reply[9] << 8) | reply[8]);
+				timeRecord.elementID				= (reply[7] << 8) | reply[6];
+				timeRecord.maxElementID				= (reply[9] << 8) | reply[8];
 				for (int i=0; i < 10; i++)
 				{
 					if ((reply[i + 10] != 0x00) && (reply[i + 10] != 0x20))
@@ -110,8 +110,8 @@ namespace terminalCommunication.proxSafeFunctions
 			{
 				ArrayList datastream = new ArrayList();
 				datastream.Add((byte) 0x10);
-				datastream.Add((byte) 0x05);
-				datastream.Add((byte) 0x02);
+				datastream.Add((byte) FileOperation.Write);
+				datastream.Add((byte) FileType.TimeProfileList);
 				datastream.Add((byte) timeRec.elementID);
 				datastream.Add((byte) (timeRec.elementID >> 8));
 				datastream.Add((byte) (timeRec.maxElementID));

@@ -18,8 +18,8 @@ namespace terminalCommunication.proxSafeFunctions
             {
                 ArrayList command = new ArrayList();
                 command.Add((byte)0x10);
-                command.Add((byte)0x04);
-                command.Add((byte)0x03);
+                command.Add((byte)FileOperation.Read);
+                command.Add((byte)FileType.TimeRestrictionList);
                 command.Add((byte)elementID);
                 command.Add((byte)(elementID >> 8));
                 // Request: 0x10, 0x04, file code 0x03, element ID low byte first. The reply fields
@@ -28,8 +28,8 @@ namespace terminalCommunication.proxSafeFunctions
 
                 TimeRestrictionRecord timeRec = new TimeRestrictionRecord();
 
-                timeRec.elementID = ((resp[7] & 0xFF) << 8) | (resp[6] & 0xFF);
-                timeRec.maxElementID = ((resp[9] & 0xFF) << 8) | (resp[8] & 0xFF);
+                timeRec.elementID = (resp[7] << 8) | resp[6];
+                timeRec.maxElementID = (resp[9] << 8) | resp[8];
                 timeRec.flag = resp[10];
                 timeRec.fromH = resp[11];
                 timeRec.fromM = resp[12];
@@ -77,8 +77,8 @@ namespace terminalCommunication.proxSafeFunctions
             {
                 ArrayList command = new ArrayList();
                 command.Add((byte)0x10);
-                command.Add((byte)0x05);
-                command.Add((byte)0x03);
+                command.Add((byte)FileOperation.Write);
+                command.Add((byte)FileType.TimeRestrictionList);
                 command.Add((byte)timeRec.elementID);
                 command.Add((byte)(timeRec.elementID >> 8));
                 command.Add((byte)timeRec.maxElementID);

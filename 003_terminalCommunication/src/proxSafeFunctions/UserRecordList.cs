@@ -28,8 +28,8 @@ namespace terminalCommunication.proxSafeFunctions
                 // The port prepends the bus address and the host address.
                 ArrayList command = new ArrayList();
                 command.Add((byte)0x10);
-                command.Add((byte)0x04);
-                command.Add((byte)0x08);
+                command.Add((byte)FileOperation.Read);
+                command.Add((byte)FileType.UserRecordList);
                 command.Add((byte)elementID);
                 command.Add((byte)(elementID >> 8));
                 byte[] resp = proxPort.transmitToProxSafeTerminal(command, busAddress, FileType.UserRecordList);
@@ -37,8 +37,8 @@ namespace terminalCommunication.proxSafeFunctions
 
                 // Multi-byte fields in the reply are little-endian. For example, bytes 6 and 7 of
                 // 0x2A and 0x01 give element ID 0x012A = 298.
-                user.elementID = ((resp[7] & 0xFF) << 8) | (resp[6] & 0xFF);
-                user.maxElementID = ((resp[9] & 0xFF) << 8) | (resp[8] & 0xFF);
+                user.elementID = (resp[7] << 8) | resp[6];
+                user.maxElementID = (resp[9] << 8) | resp[8];
 
                 // The display name is a fixed 15-byte field at offsets 10 to 24. Zero bytes are
                 // skipped rather than ending the name.
@@ -183,7 +183,7 @@ namespace terminalCommunication.proxSafeFunctions
                     {
                         // The pre-increments skip the 0x80 marker and read resp[offset + 1] and then
                         // resp[offset + 2], since C# evaluates the operands left to right.
-                        user.uniqueID = (resp[++offset] & 0xFF) | ((resp[++offset] & 0xFF) << 8);
+                        user.uniqueID = resp[++offset] | (resp[++offset] << 8);
                     }
                     offset += count;
                 }
@@ -230,8 +230,8 @@ namespace terminalCommunication.proxSafeFunctions
                 // as little-endian 16-bit values.
                 ArrayList command = new ArrayList();
                 command.Add((byte)0x10);
-                command.Add((byte)0x05);
-                command.Add((byte)0x08);
+                command.Add((byte)FileOperation.Write);
+                command.Add((byte)FileType.UserRecordList);
                 command.Add((byte)user.elementID);
                 command.Add((byte)(user.elementID >> 8));
                 command.Add((byte)user.maxElementID);
