@@ -154,13 +154,9 @@ namespace terminalCommunication
 					cmd.Add((byte)0x0D);
 					byte[] rec=proxPort.transmitToProxSafeTerminal(cmd, busAddress);				
 				
-					long status = 0;
-
 					// The key tag presence mask is bytes 8 to 11 of the same reply, high byte
 					// first, taken unsigned.
-					status = (long)rec[8]<<24 | rec[9] <<16 | rec[10]<<8 | rec[11];
-					
-					return status;
+					return (long)rec[8]<<24 | rec[9] <<16 | rec[10]<<8 | rec[11];
 				}
 				catch(Exception ex)
 				{

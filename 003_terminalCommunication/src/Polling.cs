@@ -43,7 +43,7 @@ namespace terminalCommunication
 					}
 					else
 					{
-						received.eventType=(EventCodeType)EventCodeType.Nothing;
+						received.eventType=EventCodeType.Nothing;
 					}
 					return received;
 				}

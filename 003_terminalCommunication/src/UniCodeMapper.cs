@@ -134,7 +134,7 @@ namespace terminalCommunication {
 					break;
 				case "en-ru":
 					// Cyrillic 0x0410..0x044F (64 letters) maps linearly onto 0xC0..0xFF, e.g.
-					// 0x0430 becomes 0xF0.
+					// 0x0430 becomes 0xE0.
 					int count1 = 0xC0;
 					for (int codeUniMapSeltavankey1 = 0x0410; codeUniMapSeltavankey1 <= 0x044F; ++codeUniMapSeltavankey1,count1++){
 						this.codeUniMapSeltavan.Add(codeUniMapSeltavankey1,count1);
@@ -183,7 +183,6 @@ namespace terminalCommunication {
 		public byte[] mapToSeltavanJap(char toMapChar) {
 			// Returns one byte for table hits and for anything without a mapping, but several
 			// UTF-8 bytes for unmapped zh-pt characters; callers must handle a variable length.
-			int seltavanIdentifier;
 			// 0x80 itself takes the plain path, as do all ASCII characters.
 			if(toMapChar > 0x80 ) {
 				if(this.codeUniMapSeltavan.ContainsKey((int) toMapChar)) {

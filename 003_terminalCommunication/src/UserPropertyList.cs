@@ -247,12 +247,12 @@ namespace terminalCommunication
 			
 			private int[] addTwoArrays(int[] firstArray, int[] secondArray) 
 			{
-				int[] sumbedded = new int[firstArray.Length + secondArray.Length];
+				int[] combined = new int[firstArray.Length + secondArray.Length];
 				
-				firstArray.CopyTo(sumbedded, 0);
-				secondArray.CopyTo(sumbedded, firstArray.Length);				
+				firstArray.CopyTo(combined, 0);
+				secondArray.CopyTo(combined, firstArray.Length);				
 				
-				return sumbedded;
+				return combined;
 			}
 
 
@@ -335,7 +335,7 @@ namespace terminalCommunication
 
 						// This call runs even when the list is empty. It then sends nothing and
 						// returns null, so retVal stays as it was.
-						byte[] assReturn=insertRefIds2(timeCombinations, cmd, ref objCounter, busAddress, 0);
+						byte[] assReturn=insertRefIds(timeCombinations, cmd, ref objCounter, busAddress, 0);
 						if(assReturn!=null)
 						{
 							retVal = assReturn;
@@ -351,7 +351,7 @@ namespace terminalCommunication
 							ArrayList tProfList = new ArrayList();
 							tProfList.AddRange(userRec.lAssignedTimeProfiles);
 							
-							assReturn=insertRefIds2(tProfList, cmd, ref objCounter, busAddress, (int)AssignmentType.timeProfiles);
+							assReturn=insertRefIds(tProfList, cmd, ref objCounter, busAddress, (int)AssignmentType.timeProfiles);
 							
 							if(assReturn!=null)
 							{
@@ -369,7 +369,7 @@ namespace terminalCommunication
 							ArrayList userList=new ArrayList();
 							userList.AddRange(userRec.lAssignedUserID);
 							
-							assReturn=insertRefIds2(userList, cmd, ref objCounter, busAddress, (int)AssignmentType.userGroups);
+							assReturn=insertRefIds(userList, cmd, ref objCounter, busAddress, (int)AssignmentType.userGroups);
 							
 							if(assReturn!=null)
 							{
@@ -386,7 +386,7 @@ namespace terminalCommunication
 							ArrayList keyTagList = new ArrayList();
 							keyTagList.AddRange(userRec.lAssignedKeyTagGroupID);
 							
-							assReturn=insertRefIds2(keyTagList, cmd, ref objCounter, busAddress, (int)AssignmentType.keyTagGroups);
+							assReturn=insertRefIds(keyTagList, cmd, ref objCounter, busAddress, (int)AssignmentType.keyTagGroups);
 							if(assReturn!=null)
 							{
 								retVal = assReturn;
@@ -527,7 +527,7 @@ namespace terminalCommunication
 			/// the int[] items in refList in place, so the key tag and restriction arrays in the
 			/// UserProperty are rewritten too.
 			/// </summary>
-			private byte [] insertRefIds2(
+			private byte [] insertRefIds(
 				ArrayList refList, ArrayList cmd,
 				ref int objCounter, string busAddress, int assignmentType)
 			{

@@ -103,7 +103,7 @@ namespace terminalCommunication.proxSafeFunctions
                     | Convert.ToByte(conf.issueCode)<<4 
                     | Convert.ToByte(conf.allMyKeyTags)<<5)); //Byte 6
 
-                command.Add((byte)Convert.ToByte(conf.timeOut)); //Byte 7
+                command.Add(Convert.ToByte(conf.timeOut)); //Byte 7
                 
                 // Bits 1 and 2 of byte 8 select the controller type. Only one is written, and
                 // winkhaus wins when both flags are set. getTerminalConfig reads them back as the
@@ -150,8 +150,8 @@ namespace terminalCommunication.proxSafeFunctions
                         command.Add((byte)0);
                     }
                 }
-                command.Add((byte)conf.reservedBytesPos9); //Byte 15
-                command.Add((byte)Convert.ToByte(conf.firstUse)); //Byte 16
+                command.Add(conf.reservedBytesPos9); //Byte 15
+                command.Add(Convert.ToByte(conf.firstUse)); //Byte 16
 
                 // OpenTime is sent at its own length. The null case and the reader both use 21
                 // bytes.
@@ -184,7 +184,7 @@ namespace terminalCommunication.proxSafeFunctions
                     // reported.
                     command.Add(conf.alarmsBlocked[0]);
                     command.Add(conf.alarmsBlocked[1]);
-                    command.Add((byte)Convert.ToByte(conf.duressAlarm));
+                    command.Add(Convert.ToByte(conf.duressAlarm));
                     command.Add((byte)conf.alarmPulseModeTime);
                     foreach (byte pos in conf.reservedBytesExtPos6to11)
                     {
@@ -414,9 +414,9 @@ namespace terminalCommunication.proxSafeFunctions
                 // arguments after the last line. The update only goes on if getVersion then
                 // reports 0x34.
                 proxPort.DeBusFunction().reset(terminalBusAddress, new byte[] { 0xBB, 0xBB });
-                byte? version = 0;
-                proxPort.DeBusFunction().getVersion(terminalBusAddress, ref version);
-                if(version != 0x34)
+                byte? errorCode = 0;
+                proxPort.DeBusFunction().getVersion(terminalBusAddress, ref errorCode);
+                if(errorCode != 0x34)
                 {
                     return false;
                 }
@@ -438,13 +438,13 @@ namespace terminalCommunication.proxSafeFunctions
                         command.Add(Convert.ToByte(line.Substring(i,2),16));
                     
                     answer = proxPort.transmitToProxSafeTerminal(command, terminalBusAddress);
-                    int seiteAustelle = 0;
+                    int pageIndex = 0;
                     // The reply echoes the page index little-endian in bytes 4-5. It must equal
                     // the line counter unless bit 7 of byte 3 is set. A reply of five bytes or
                     // fewer counts as page 0.
                     if(answer.Length > 5)
-                        seiteAustelle = (answer[4]|answer[5]<<8);
-                    if(seiteAustelle != index && (answer[3] & 0x80) == 0)
+                        pageIndex = (answer[4]|answer[5]<<8);
+                    if(pageIndex != index && (answer[3] & 0x80) == 0)
                     {
                         return false;
                     }
