@@ -39,8 +39,8 @@ namespace terminalCommunication
 		/// </summary>
 		public byte[] alarmsBlocked;				//, 15 alarms can be locked; 1 for unlocked; 0 for locked
 		//for (i= 0; i<15; i++)value bits 7...6 ->Alarm i+1 bit 5...4 ->Alarm i+2...
-		public bool duressAlarm = false;           // = flagConfigurationPos10to19[15] & 0x01; ob ein Pulsalarm f?r Einbruch und/oder f?r Bediener-Hilfe aktiviert ist
-		public short alarmPulseModeTime;           // = flagConfigurationPos10to19[17] & 0x0f; Pulsl?nge bei Einbruch und/oder Bediener-Hilfe
+		public bool duressAlarm = false;           // = flagConfigurationPos10to19[15] & 0x01; ob ein Pulsalarm für Einbruch und/oder für Bediener-Hilfe aktiviert ist
+		public short alarmPulseModeTime;           // = flagConfigurationPos10to19[17] & 0x0f; Pulslänge bei Einbruch und/oder Bediener-Hilfe
 		public byte[] reservedBytesExtPos6to11;
 		public short keyOutDurationHour;	  //keyout duration in hours
 		public short keyOutDurationMinute;	  //keyout duration in minutes
