@@ -41,8 +41,7 @@ namespace terminalCommunication.proxSafeFunctions
 				datastream.Add((byte) elementID);
 				datastream.Add((byte) (elementID >> 8));
 
-				byte[] reply;
-				reply = proxPort.transmitToProxSafeTerminal(datastream, busAddress, FileType.KeyRecordList);
+				byte[] reply = proxPort.transmitToProxSafeTerminal(datastream, busAddress, FileType.KeyRecordList);
 
 
 				KeyTagRecord keyRecord = new KeyTagRecord();

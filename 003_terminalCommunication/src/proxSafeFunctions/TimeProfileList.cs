@@ -34,8 +34,7 @@ namespace terminalCommunication.proxSafeFunctions
 				datastream.Add((byte) elementID);
 				datastream.Add((byte) (elementID >> 8));
 
-				byte[] reply;
-				reply = proxPort.transmitToProxSafeTerminal(datastream, busAddress, FileType.TimeProfileList);
+				byte[] reply = proxPort.transmitToProxSafeTerminal(datastream, busAddress, FileType.TimeProfileList);
 
 				TimeProfileRecord timeRecord = new TimeProfileRecord();
 				timeRecord.elementID				= (reply[7] << 8) | reply[6];
