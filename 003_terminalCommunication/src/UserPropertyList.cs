@@ -335,7 +335,7 @@ namespace terminalCommunication
 
 						// This call runs even when the list is empty. It then sends nothing and
 						// returns null, so retVal stays as it was.
-						byte[] assReturn=insertRefIds(timeCombinations, cmd, ref objCounter, busAddress, 0);
+						byte[] assReturn=insertRefIds(timeCombinations, cmd, ref objCounter, busAddress, (int)AssignmentType.keyTags);
 						if(assReturn!=null)
 						{
 							retVal = assReturn;
